@@ -8,6 +8,7 @@ namespace BrameTec.AddIn
     /// A paragraph sent to the web page; only text and uuid are serialized, while the Word Range
     /// stays on the .NET side.
     /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
     class Paragraph
     {
         [JsonProperty]

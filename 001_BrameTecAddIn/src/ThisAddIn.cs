@@ -30,7 +30,7 @@ namespace BrameTec.AddIn
     [System.Security.Permissions.PermissionSet(System.Security.Permissions.SecurityAction.Demand, Name = "FullTrust")]
     public sealed partial class ThisAddIn : Microsoft.Office.Tools.AddInBase
     {
-        private static readonly Uri IsPremiumURL = new Uri("https://api.textcheck.example/ispremium");
+        private static readonly Uri IsPremiumURL = new Uri(System.Configuration.ConfigurationManager.AppSettings["IsPremiumURL"] ?? "https://api.textcheck.example/ispremium");
         private static readonly string InstallerURL = "https://downloads.textcheck.example/word/Installer.exe";
         private PrivateFontCollection fontCollection;
         private SoltarexRibbon ribbon;
@@ -43,6 +43,7 @@ namespace BrameTec.AddIn
         /// -1 means no document has been activated yet; ActiveTaskPane returns null in that state.
         /// </summary>
         private int activeDocumentID = -1;
+        private Dictionary<int, CustomTaskPane> taskpanes;
         private static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         internal Microsoft.Office.Tools.CustomTaskPaneCollection CustomTaskPanes;
@@ -218,8 +219,8 @@ namespace BrameTec.AddIn
         }
 
         /// <summary>
-        /// Returns true whenever the folder's access control list can be read; no write is
-        /// attempted. Every exception, not only UnauthorizedAccessException, yields false.
+        /// Returns true whenever the folder's access control list can be read, or the platform has
+        /// no access control list to read; no write is attempted. Any other exception yields false.
         /// </summary>
         private bool HasWriteAccessToFolder(string path)
         {
@@ -231,6 +232,10 @@ namespace BrameTec.AddIn
             catch (UnauthorizedAccessException)
             {
                 return false;
+            }
+            catch (PlatformNotSupportedException)
+            {
+                return true;
             }
             catch (Exception)
             {

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -10,7 +11,7 @@ namespace BrameTec.Helper
     public static class UpdaterHelper
     {
         private static readonly string SoltarexBinsURL = "https://downloads.example/word-bins/";
-        private static readonly Uri CheckForUpdatesURL = new Uri("https://updates.example/check-update");
+        private static readonly Uri CheckForUpdatesURL = new Uri(ConfigurationManager.AppSettings["CheckForUpdatesURL"] ?? "https://updates.example/check-update");
 
         public class CheckUpdateResponse
         {
