@@ -98,7 +98,8 @@ namespace BrameTec.AddIn
 
         public void SetUserConfig(bool showStatsButton)
         {
-            Globals.ThisAddIn.Config.ShowStatsButton = showStatsButton;
+            Globals.ThisAddIn.Config = new ThisAddIn.UserConfig { ShowStatsButton = showStatsButton };
+            Globals.ThisAddIn.RenderSoltarexRibbon();
         }
 
 
