@@ -129,8 +129,8 @@ namespace BrameTec.AddIn
             this.paragraphs.Clear();
             this.suggestionContexts.Clear();
 
-            // Returns "[]" when the index is not below the paragraph count.
-            if(!(index < Document.Paragraphs.Count)){
+            // Returns "[]" when the index is past the last paragraph; Word counts them from 1.
+            if(!(index <= Document.Paragraphs.Count)){
                 return serializedParagraphs;
             }
 

@@ -361,7 +361,8 @@ namespace Microsoft.Office.Interop.Word
         {
             var text = (string)FindText;
             var comparison = MatchCase is bool matchCase && matchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-            bool wholeWord = MatchWholeWord is bool matchWholeWord && matchWholeWord;
+            // As in Word, "whole words only" applies to a single word, not to text with spaces.
+            bool wholeWord = MatchWholeWord is bool matchWholeWord && matchWholeWord && !text.Any(char.IsWhiteSpace);
             var replaceWith = ReplaceWith as string;
             bool replaceAll = Replace is int replace && replace == 2;
             int from = range.Start, limit = range.End;

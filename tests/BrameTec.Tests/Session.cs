@@ -53,6 +53,9 @@ namespace BrameTec.Tests
             }
         }
 
+        /// <summary>Calls the page's host object; returns its answer.</summary>
+        protected static string Page(string call) => Run("page " + call).Split(new[] { " => " }, 2, StringSplitOptions.None)[1].Trim();
+
         protected static string Output
         {
             get
