@@ -101,9 +101,13 @@ namespace BrameTec.Tests
             WaitFor(() => AddIn.AccountStatus != null && Output.Contains("trackSignIn(\"ribbon\", \"" + email + "\""));
         }
 
-        /// <summary>Closes the test's documents and puts the user's state back as at startup.</summary>
+        /// <summary>Closes the test's tool windows and documents and puts the user's state back as at startup.</summary>
         public void Dispose()
         {
+            foreach (var toolWindow in Application.OpenForms.Cast<Form>().Where(form => form.Controls.OfType<WebView2>().Any()).ToList())
+            {
+                toolWindow.Invoke((MethodInvoker)toolWindow.Hide);
+            }
             while (Host.Word.ActiveDocument != null)
             {
                 Run("close");
