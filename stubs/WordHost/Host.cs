@@ -26,7 +26,9 @@ namespace WordHost
         private readonly TextWriter output;
         private readonly HashSet<Form> shownForms = new HashSet<Form>();
         private Control invoker;
-        private ManualResetEvent commandWaiting;
+        private Command current;
+        /// <summary>A dialog that a pressed button is closing; it still shows until its loop ends.</summary>
+        private Form closingDialog;
 
         public Word.Application Word { get; private set; }
         public ThisAddIn AddIn { get; private set; }
@@ -66,15 +68,21 @@ namespace WordHost
             }
         }
 
+        private class Command
+        {
+            public readonly ManualResetEvent Done = new ManualResetEvent(false);
+            public readonly ManualResetEvent Waiting = new ManualResetEvent(false);
+        }
+
         /// <summary>Runs a command on the UI thread; returns when it ends or waits in a modal dialog.</summary>
         public void Run(string line)
         {
-            var done = new ManualResetEvent(false);
-            var waiting = new ManualResetEvent(false);
+            var command = new Command();
+            Command outer = null;
             invoker.BeginInvoke((MethodInvoker)(() =>
             {
-                var outer = commandWaiting;
-                commandWaiting = waiting;
+                outer = current;
+                current = command;
                 try
                 {
                     Execute(line);
@@ -86,24 +94,34 @@ namespace WordHost
                 }
                 finally
                 {
-                    commandWaiting = outer;
-                    done.Set();
+                    current = outer;
+                    outer?.Waiting.Reset();
+                    command.Done.Set();
                 }
             }));
-            WaitHandle.WaitAny(new WaitHandle[] { done, waiting });
+            WaitHandle.WaitAny(new WaitHandle[] { command.Done, command.Waiting });
+            if (command.Done.WaitOne(0) && outer != null)
+            {
+                // A command run inside a dialog lets the command that opened the dialog go on
+                // first, until that one ends or waits again.
+                WaitHandle.WaitAny(new WaitHandle[] { outer.Done, outer.Waiting });
+            }
         }
 
         private void OnIdle(object sender, EventArgs e)
         {
             var forms = System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList();
             shownForms.RemoveWhere(form => !form.Visible || form.IsDisposed);
-            foreach (var form in forms.Where(form => form.Visible && shownForms.Add(form)))
+            foreach (var form in forms.Where(form => form.Visible && form != closingDialog && shownForms.Add(form)))
             {
                 var message = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(form)
                     ?? string.Join(" ", AllControls(form).OfType<Label>().Select(label => label.Text));
                 Print((form.Modal ? "dialog" : "window") + " \"" + form.Text + "\": " + message);
             }
-            commandWaiting?.Set();
+            if (forms.Any(form => form.Visible && form.Modal && form != closingDialog))
+            {
+                current?.Waiting.Set();
+            }
         }
 
         private void Execute(string line)
@@ -217,6 +235,17 @@ namespace WordHost
                     }
                     else
                     {
+                        if (((Button)control).DialogResult != DialogResult.None)
+                        {
+                            closingDialog = form;
+                            EventHandler hidden = null;
+                            hidden = (sender, e) =>
+                            {
+                                closingDialog = null;
+                                form.VisibleChanged -= hidden;
+                            };
+                            form.VisibleChanged += hidden;
+                        }
                         ((Button)control).PerformClick();
                     }
                     return;

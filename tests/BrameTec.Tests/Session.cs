@@ -33,8 +33,17 @@ namespace BrameTec.Tests
             Utils.SaveSetting("linkStorageURL", "");
             Utils.SaveSetting("lastSkippedVersion", "");
             AccountServer = new ServicesServer(8767, "1.2.31", "1.0.0");
-            Host = new WordHost.Host(output);
+            using (new ServicesServer(8766, "1.3.0", "1.0.0"))
+            {
+                Host = new WordHost.Host(output);
+                WaitFor(() => AddIn.LastVersion != null);
+                StartupFoundAnUpdate = AddIn.IsThereAnUpdate;
+                AddIn.IsThereAnUpdate = false;
+            }
         }
+
+        /// <summary>Startup's update check, against stubs/Services offering 1.3.0.</summary>
+        protected static readonly bool StartupFoundAnUpdate;
 
         protected static ThisAddIn AddIn => Host.AddIn;
 
