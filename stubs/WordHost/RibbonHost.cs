@@ -89,40 +89,43 @@ namespace WordHost
             return control.AncestorsAndSelf().All(c => !clickable.TryGetValue((string)c.Attribute("id") ?? "", out bool can) || can);
         }
 
+        /// <summary>
+        /// Queries the control's callbacks. One that throws is reported and shows nothing: a
+        /// control whose getVisible or getEnabled throws is not shown, the others keep the control.
+        /// </summary>
         private void Query(XElement control)
         {
             var id = (string)control.Attribute("id");
-            var state = id;
-            try
+            var ribbonControl = new RibbonControl(id);
+            var errors = new List<string>();
+            object Get(string attribute, string callback, object fallback)
             {
-                var ribbonControl = new RibbonControl(id);
-                var label = (string)control.Attribute("label") ?? (string)Call((string)control.Attribute("getLabel"), ribbonControl);
-                var visible = control.Attribute("getVisible") == null || (bool)Call((string)control.Attribute("getVisible"), ribbonControl);
-                var enabled = control.Attribute("getEnabled") == null || (bool)Call((string)control.Attribute("getEnabled"), ribbonControl);
-                clickable[id] = visible && enabled;
-                state += " \"" + label + "\" " + (visible ? "visible" : "hidden") + " " + (enabled ? "enabled" : "disabled");
-                var image = control.Attribute("getImage") != null
-                    ? Call((string)control.Attribute("getImage"), ribbonControl)
-                    : control.Attribute("image") != null ? Call(loadImage, (string)control.Attribute("image")) : null;
-                if (image is Bitmap bitmap)
+                try
                 {
-                    state += " image=" + Describe(bitmap);
+                    return control.Attribute(callback) != null ? Call((string)control.Attribute(callback), ribbonControl)
+                        : control.Attribute(attribute) == null ? fallback
+                        : attribute == "image" ? Call(loadImage, (string)control.Attribute("image")) : (string)control.Attribute(attribute);
                 }
-                foreach (var tip in new[] { "screentip", "supertip" })
+                catch (Exception ex)
                 {
-                    var getTip = "get" + char.ToUpper(tip[0]) + tip.Substring(1);
-                    if (control.Attribute(getTip) != null)
-                    {
-                        state += " " + tip + "=\"" + Call((string)control.Attribute(getTip), ribbonControl) + "\"";
-                    }
+                    errors.Add(callback + ": " + ex.GetType().Name + " " + ex.Message);
+                    return callback == "getVisible" || callback == "getEnabled" ? (object)false : null;
                 }
             }
-            catch (Exception ex)
+            var visible = (bool)Get("visible", "getVisible", true);
+            var enabled = (bool)Get("enabled", "getEnabled", true);
+            clickable[id] = visible && enabled;
+            var state = id + " \"" + Get("label", "getLabel", "") + "\" " + (visible ? "visible" : "hidden") + " " + (enabled ? "enabled" : "disabled");
+            if (Get("image", "getImage", null) is Bitmap bitmap)
             {
-                clickable[id] = false;
-                state += " error: " + ex.GetType().Name + " " + ex.Message;
+                state += " image=" + Describe(bitmap);
             }
-            states[id] = state;
+            foreach (var tip in new[] { "screentip", "supertip" })
+            {
+                var text = Get(tip, "get" + char.ToUpper(tip[0]) + tip.Substring(1), null);
+                state += text == null ? "" : " " + tip + "=\"" + text + "\"";
+            }
+            states[id] = state + string.Concat(errors.Select(error => " error in " + error));
         }
 
         private object Call(string callback, object argument)
