@@ -1,7 +1,6 @@
 // Stand-in for Office's core library (Microsoft.Office.Core): the ribbon interfaces, custom XML
 // parts and the task pane dock settings, with only the members that the add-in and WordHost call.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -26,23 +25,16 @@ namespace Microsoft.Office.Core
 
     public enum MsoCTPDockPosition
     {
-        msoCTPDockPositionLeft = 0,
-        msoCTPDockPositionTop = 1,
-        msoCTPDockPositionRight = 2,
-        msoCTPDockPositionBottom = 3,
-        msoCTPDockPositionFloating = 4
+        msoCTPDockPositionRight = 2
     }
 
     public enum MsoCTPDockPositionRestrict
     {
-        msoCTPDockPositionRestrictNone = 0,
-        msoCTPDockPositionRestrictNoChange = 1,
-        msoCTPDockPositionRestrictNoHorizontal = 2,
-        msoCTPDockPositionRestrictNoVertical = 3
+        msoCTPDockPositionRestrictNoChange = 1
     }
 
     /// <summary>A document's custom XML parts; SelectByNamespace gives a view of some of them.</summary>
-    public class CustomXMLParts : IEnumerable<CustomXMLPart>
+    public class CustomXMLParts
     {
         private readonly List<CustomXMLPart> store;
         private readonly string namespaceURI;
@@ -72,10 +64,6 @@ namespace Microsoft.Office.Core
             store.Add(part);
             return part;
         }
-
-        public IEnumerator<CustomXMLPart> GetEnumerator() => Parts.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class CustomXMLPart
@@ -85,11 +73,9 @@ namespace Microsoft.Office.Core
         internal CustomXMLPart(List<CustomXMLPart> store, string xml)
         {
             this.store = store;
-            XML = xml;
             NamespaceURI = XDocument.Parse(xml).Root.Name.NamespaceName;
         }
 
-        public string XML { get; }
         public string NamespaceURI { get; }
 
         public void Delete() => store.Remove(this);

@@ -14,9 +14,9 @@ namespace Microsoft.Office.Interop.Word
     public delegate void ApplicationEvents4_DocumentChangeEventHandler();
     public delegate void ApplicationEvents4_WindowActivateEventHandler(Document Doc, Window Wn);
 
-    public enum WdProtectionType { wdNoProtection = -1, wdAllowOnlyRevisions = 0, wdAllowOnlyComments = 1, wdAllowOnlyFormFields = 2, wdAllowOnlyReading = 3 }
-    public enum WdRevisionsMode { wdBalloonRevisions = 0, wdInLineRevisions = 1, wdMixedRevisions = 2 }
-    public enum WdRevisionsView { wdRevisionsViewFinal = 0, wdRevisionsViewOriginal = 1 }
+    public enum WdProtectionType { wdNoProtection = -1 }
+    public enum WdRevisionsMode { wdBalloonRevisions = 0, wdInLineRevisions = 1 }
+    public enum WdRevisionsView { wdRevisionsViewFinal = 0 }
     public enum WdRevisionType { wdRevisionInsert = 1, wdRevisionDelete = 2 }
 
     public class Application
@@ -29,7 +29,7 @@ namespace Microsoft.Office.Interop.Word
         public string UserName { get; set; } = Environment.UserName;
         public string UserInitials { get; set; } = Environment.UserName.Substring(0, 1).ToUpper();
         public Options Options { get; } = new Options();
-        public List<Document> Documents { get; } = new List<Document>();
+        private readonly List<Document> documents = new List<Document>();
         public Document ActiveDocument { get; private set; }
         public Window ActiveWindow => ActiveDocument?.ActiveWindow;
         public Selection Selection => ActiveWindow?.Selection;
@@ -39,7 +39,7 @@ namespace Microsoft.Office.Interop.Word
         {
             var text = string.Concat(File.ReadAllLines(FileName).Select(line => line + "\r"));
             var document = new Document(this, Path.GetFileName(FileName), text.Length == 0 ? "\r" : text, ReadOnly, ++lastDocID);
-            Documents.Add(document);
+            documents.Add(document);
             document.Activate();
             return document;
         }
@@ -54,15 +54,15 @@ namespace Microsoft.Office.Interop.Word
         internal void Close(Document document)
         {
             document.ActiveWindow.Closed = true;
-            Documents.Remove(document);
+            documents.Remove(document);
             if (ActiveDocument == document)
             {
                 ActiveDocument = null;
             }
             DocumentChange?.Invoke();
-            if (ActiveDocument == null && Documents.Count > 0)
+            if (ActiveDocument == null && documents.Count > 0)
             {
-                Documents.Last().Activate();
+                documents.Last().Activate();
             }
         }
     }
@@ -84,8 +84,6 @@ namespace Microsoft.Office.Interop.Word
         public View View { get; } = new View();
         public Selection Selection { get; internal set; }
         internal bool Closed { get; set; }
-
-        public void Activate() => Document.Activate();
     }
 
     public class View
@@ -131,7 +129,7 @@ namespace Microsoft.Office.Interop.Word
         public string Name { get; }
         public bool ReadOnly { get; }
         public int DocID { get; }
-        public WdProtectionType ProtectionType { get; set; } = WdProtectionType.wdNoProtection;
+        public WdProtectionType ProtectionType { get; } = WdProtectionType.wdNoProtection;
         public bool TrackRevisions { get; set; }
         public Window ActiveWindow { get; }
         public CustomXMLParts CustomXMLParts { get; } = new CustomXMLParts();
@@ -264,8 +262,6 @@ namespace Microsoft.Office.Interop.Word
         }
 
         public Range Range { get; }
-        public int Start => Range.Start;
-        public int End => Range.End;
         public string Text => Range.Text;
         public Paragraphs Paragraphs => Range.Paragraphs;
         public bool Active => Range.Document.Application.ActiveWindow == Range.Document.ActiveWindow;

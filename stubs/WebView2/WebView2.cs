@@ -16,20 +16,13 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2Environment
     {
-        private CoreWebView2Environment(string userDataFolder)
-        {
-            UserDataFolder = userDataFolder;
-        }
-
-        public string UserDataFolder { get; }
-
         public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null, string userDataFolder = null, CoreWebView2EnvironmentOptions options = null)
         {
             if (userDataFolder != null)
             {
                 Directory.CreateDirectory(userDataFolder);
             }
-            return Task.FromResult(new CoreWebView2Environment(userDataFolder));
+            return Task.FromResult(new CoreWebView2Environment());
         }
     }
 
@@ -48,15 +41,8 @@ namespace Microsoft.Web.WebView2.Core
         /// <summary>Raised for every script a page is asked to run, so the host can show it.</summary>
         public static event Action<CoreWebView2, string> ScriptExecuted;
 
-        internal CoreWebView2(CoreWebView2Environment environment)
-        {
-            Environment = environment;
-        }
-
-        public CoreWebView2Environment Environment { get; }
         public string Source { get; private set; } = "about:blank";
         public Dictionary<string, object> HostObjects { get; } = new Dictionary<string, object>();
-        public List<string> Scripts { get; } = new List<string>();
 
         public event EventHandler<CoreWebView2NavigationCompletedEventArgs> NavigationCompleted;
 
@@ -71,7 +57,6 @@ namespace Microsoft.Web.WebView2.Core
         /// <summary>The page's answer is JSON; with no page to run the script it is null.</summary>
         public Task<string> ExecuteScriptAsync(string javaScript)
         {
-            Scripts.Add(javaScript);
             ScriptExecuted?.Invoke(this, javaScript);
             return Task.FromResult("null");
         }
@@ -101,17 +86,18 @@ namespace Microsoft.Web.WebView2.WinForms
             }
         }
 
-        public async Task EnsureCoreWebView2Async(CoreWebView2Environment environment = null)
+        public Task EnsureCoreWebView2Async(CoreWebView2Environment environment = null)
         {
             if (CoreWebView2 == null)
             {
-                CoreWebView2 = new CoreWebView2(environment ?? await CoreWebView2Environment.CreateAsync());
+                CoreWebView2 = new CoreWebView2();
                 CoreWebView2.NavigationCompleted += (sender, e) => NavigationCompleted?.Invoke(this, e);
                 if (source != null)
                 {
                     CoreWebView2.Navigate(source.AbsoluteUri);
                 }
             }
+            return Task.CompletedTask;
         }
 
         public Task<string> ExecuteScriptAsync(string script) => CoreWebView2.ExecuteScriptAsync(script);
