@@ -16,20 +16,16 @@ namespace BrameTec.Tests
 {
     /// <summary>
     /// The program as a user starts it (stubs/WordHost with the add-in), shared by the tests; each
-    /// test closes its documents and signs out when it ends.
+    /// test closes its tool windows and documents when it ends and leaves the user signed out.
     /// </summary>
     public abstract class Session : IDisposable
     {
-        protected static readonly string BrowserLog = Path.Combine(Path.GetTempPath(), "brametec-tests-browser.log");
         protected static readonly ServicesServer AccountServer;
         private static readonly StringWriter output = new StringWriter();
         protected static readonly WordHost.Host Host;
 
         static Session()
         {
-            var browser = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/browser"));
-            Environment.SetEnvironmentVariable("PATH", browser + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
-            Environment.SetEnvironmentVariable("XDG_OPEN_LOG", BrowserLog);
             Utils.SaveSetting("linkStorageURL", "");
             Utils.SaveSetting("lastSkippedVersion", "");
             AccountServer = new ServicesServer(8767, "1.2.31", "1.0.0");
