@@ -1,6 +1,4 @@
-using System;
 using System.Windows.Forms;
-using Microsoft.Web.WebView2.WinForms;
 
 namespace BrameTec.AddIn
 {
@@ -10,14 +8,11 @@ namespace BrameTec.AddIn
     /// </summary>
     public class FormParaphraserWebview : Form
     {
-        private readonly WebView2 webView = new WebView2 { Dock = DockStyle.Fill };
-
         public FormParaphraserWebview()
         {
             Text = "Soltarex - Paraphraser";
             Size = new System.Drawing.Size(420, 600);
-            Controls.Add(webView);
-            _ = Utils.LoadWebView(webView, null, new AddInHelper(null), new Uri((string)Utils.ReadSetting("linkStorageURL")));
+            Controls.Add(Utils.CreateToolWebView());
         }
     }
 }

@@ -1,6 +1,4 @@
-using System;
 using System.Windows.Forms;
-using Microsoft.Web.WebView2.WinForms;
 
 namespace BrameTec.AddIn
 {
@@ -9,14 +7,11 @@ namespace BrameTec.AddIn
     /// </summary>
     public class FormTitleGeneratorWebview : Form
     {
-        private readonly WebView2 webView = new WebView2 { Dock = DockStyle.Fill };
-
         public FormTitleGeneratorWebview()
         {
             Text = "Soltarex - Title Generator";
             Size = new System.Drawing.Size(420, 600);
-            Controls.Add(webView);
-            _ = Utils.LoadWebView(webView, null, new AddInHelper(null), new Uri((string)Utils.ReadSetting("linkStorageURL")));
+            Controls.Add(Utils.CreateToolWebView());
         }
 
         public void OpenDialog()

@@ -40,13 +40,24 @@ namespace BrameTec.AddIn
         }
 
         /// <summary>
-        /// Registers the helper as the page's host object before the page at the stored URL loads.
+        /// Registers the helper as the page's host object before the page at the URL loads.
         /// </summary>
         public static async System.Threading.Tasks.Task LoadWebView(WebView2 webView, CoreWebView2Environment environment, AddInHelper helper, Uri url)
         {
             await webView.EnsureCoreWebView2Async(environment);
             webView.CoreWebView2.AddHostObjectToScript("addInHelper", helper);
             webView.Source = url;
+        }
+
+        /// <summary>
+        /// A tool window's page: the stored page URL filling the window, with a helper of no
+        /// document, which works on the active one.
+        /// </summary>
+        public static WebView2 CreateToolWebView()
+        {
+            var webView = new WebView2 { Dock = System.Windows.Forms.DockStyle.Fill };
+            _ = LoadWebView(webView, null, new AddInHelper(null), new Uri((string)ReadSetting("linkStorageURL")));
+            return webView;
         }
     }
 }

@@ -277,23 +277,30 @@ namespace Microsoft.Office.Interop.Word
         public Range Range { get; }
     }
 
-    public class Paragraphs : IEnumerable<Paragraph>
+    /// <summary>A Word collection: counted, and indexed from 1.</summary>
+    public class WordCollection<T> : IEnumerable<T>
     {
-        private readonly List<Paragraph> items;
+        private readonly List<T> items;
 
-        internal Paragraphs(List<Paragraph> items)
+        internal WordCollection(List<T> items)
         {
             this.items = items;
         }
 
         public int Count => items.Count;
 
-        /// <summary>1-based, as every Word collection.</summary>
-        public Paragraph this[int Index] => items[Index - 1];
+        public T this[int Index] => items[Index - 1];
 
-        public IEnumerator<Paragraph> GetEnumerator() => items.GetEnumerator();
+        public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class Paragraphs : WordCollection<Paragraph>
+    {
+        internal Paragraphs(List<Paragraph> items) : base(items)
+        {
+        }
     }
 
     public class Footnote
@@ -307,20 +314,11 @@ namespace Microsoft.Office.Interop.Word
         public Range Reference { get; }
     }
 
-    public class Footnotes : IEnumerable<Footnote>
+    public class Footnotes : WordCollection<Footnote>
     {
-        private readonly List<Footnote> items;
-
-        internal Footnotes(List<Footnote> items)
+        internal Footnotes(List<Footnote> items) : base(items)
         {
-            this.items = items;
         }
-
-        public int Count => items.Count;
-
-        public IEnumerator<Footnote> GetEnumerator() => items.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class Replacement

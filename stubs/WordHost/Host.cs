@@ -29,6 +29,7 @@ namespace WordHost
         private Command current;
         /// <summary>A dialog that a pressed button is closing; it still shows until its loop ends.</summary>
         private Form closingDialog;
+        private readonly ManualResetEvent caughtUp = new ManualResetEvent(false);
 
         public Word.Application Word { get; private set; }
         public ThisAddIn AddIn { get; private set; }
@@ -96,6 +97,7 @@ namespace WordHost
                 {
                     current = outer;
                     outer?.Waiting.Reset();
+                    caughtUp.Reset();
                     command.Done.Set();
                 }
             }));
@@ -106,6 +108,9 @@ namespace WordHost
                 // first, until that one ends or waits again.
                 WaitHandle.WaitAny(new WaitHandle[] { outer.Done, outer.Waiting });
             }
+            // The UI works off what the command left queued (a closed dialog's last messages)
+            // before the next command.
+            caughtUp.WaitOne(5000);
         }
 
         private void OnIdle(object sender, EventArgs e)
@@ -122,6 +127,7 @@ namespace WordHost
             {
                 current?.Waiting.Set();
             }
+            caughtUp.Set();
         }
 
         private void Execute(string line)
