@@ -80,6 +80,7 @@ namespace BrameTec.AddIn
                 }
                 // Dispose things
                 sf.Dispose();
+                gp.Dispose();
                 brush.Dispose();
                 g.Dispose();
             }

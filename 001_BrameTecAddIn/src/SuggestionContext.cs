@@ -7,6 +7,7 @@ namespace BrameTec.AddIn
     /// <summary>
     /// Only the uuid is serialized; the Range is kept here for later lookup.
     /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
     class SuggestionContext
     {
         [JsonProperty]

@@ -60,6 +60,23 @@ namespace BrameTec.AddIn
             // reference marks.
             return Regex.Replace(text, "\u0002", string.Empty);
         }
+        /// <summary>
+        /// Document position of an offset in the normalized text of a range: the footnote marks
+        /// that NormalizeText strips before that offset are counted back in.
+        /// </summary>
+        private int DocumentPosition(Microsoft.Office.Interop.Word.Range range, int normalizedOffset)
+        {
+            string text = range.Text;
+            int offset = 0;
+            for (int kept = 0; kept < normalizedOffset; offset++)
+            {
+                if (text[offset] != '\u0002')
+                {
+                    kept++;
+                }
+            }
+            return range.Start + offset;
+        }
         #region Selection text handling
         public Microsoft.Office.Interop.Word.Paragraphs GetSelectedTextParagraphs()
         {
@@ -129,8 +146,8 @@ namespace BrameTec.AddIn
             this.paragraphs.Clear();
             this.suggestionContexts.Clear();
 
-            // Returns "[]" when the index is past the last paragraph; Word counts them from 1.
-            if(!(index <= Document.Paragraphs.Count)){
+            // Returns "[]" when the index is not that of a paragraph; Word counts them from 1.
+            if(!(index >= 1 && index <= Document.Paragraphs.Count)){
                 return serializedParagraphs;
             }
 
@@ -266,15 +283,15 @@ namespace BrameTec.AddIn
                         // Scans every occurrence of the context in the paragraph text, moving one
                         // character past a miss, until an occurrence has one of the paragraph's
                         // footnote references between its start and its end. Offsets in the
-                        // normalized text are added to the paragraph's document start to compare
-                        // with footnote positions.
+                        // normalized text are turned into document positions, counting the marks
+                        // before them, to compare with footnote positions.
                         while ((suggestionPosition = normalizedText.IndexOf(suggestionContext, suggestionPosition)) != -1 && !found)
                         {
                             found = false;
                             foreach (Microsoft.Office.Interop.Word.Footnote footnote in footnotesInParagraph)
                             {
-                                found = (footnote.Reference.Start >= paragraph.range.Start + suggestionPosition) &&
-                                    (footnote.Reference.Start <= paragraph.range.Start + suggestionPosition + suggestionContext.Length);
+                                found = (footnote.Reference.Start >= DocumentPosition(paragraphRange, suggestionPosition)) &&
+                                    (footnote.Reference.Start <= DocumentPosition(paragraphRange, suggestionPosition) + suggestionContext.Length);
                                 // if it is found should not continue with next footnotes
                                 if (found)
                                 {
@@ -293,8 +310,8 @@ namespace BrameTec.AddIn
                 {// If suggestion found near foonote should create suggestion context
                     // The range runs one character past the context length. For example, with
                     // paragraph start 100, position 10 and a context of 20 characters, the range
-                    // is 110 to 131.
-                    Microsoft.Office.Interop.Word.Range newSuggestionContextRange = Document.Range(paragraph.range.Start + suggestionPosition, paragraph.range.Start + suggestionPosition + suggestionContext.Length + 1);
+                    // is 110 to 131 when no footnote mark comes before it.
+                    Microsoft.Office.Interop.Word.Range newSuggestionContextRange = Document.Range(DocumentPosition(paragraphRange, suggestionPosition), DocumentPosition(paragraphRange, suggestionPosition) + suggestionContext.Length + 1);
                     SuggestionContext newSuggestionContext = new SuggestionContext(newSuggestionContextRange);
                     this.suggestionContexts.Add(newSuggestionContext);
                     response = newSuggestionContext.uuid;
@@ -311,8 +328,13 @@ namespace BrameTec.AddIn
         public void SearchSentenceInParagraph(string uuid, string sentence)
         {
             // The uuid must come from the latest GetParagraph or GetParagraphs call, because both
-            // clear the stored list.
+            // clear the stored list; an unknown or stale uuid makes this a no-op.
             Paragraph paragraph = this.paragraphs.Where(paragraph => paragraph.uuid == uuid).FirstOrDefault<Paragraph>();
+
+            if (paragraph == null)
+            {
+                return;
+            }
 
             // Creates a range just with the paragraph object
             Microsoft.Office.Interop.Word.Range paragraphRange;
@@ -369,8 +391,8 @@ namespace BrameTec.AddIn
                             found = false;
                             foreach (Microsoft.Office.Interop.Word.Footnote footnote in footnotesInParagraph)
                             {
-                                found = (footnote.Reference.Start >= paragraph.range.Start + suggestionPosition) &&
-                                    (footnote.Reference.Start <= paragraph.range.Start + suggestionPosition + sentence.Length);
+                                found = (footnote.Reference.Start >= DocumentPosition(paragraphRange, suggestionPosition)) &&
+                                    (footnote.Reference.Start <= DocumentPosition(paragraphRange, suggestionPosition) + sentence.Length);
                                 // If found should not continue with next footnotes
                                 if (found)
                                 {
@@ -390,7 +412,7 @@ namespace BrameTec.AddIn
                 {
                     // Selects the occurrence plus one extra character, mirroring the range used
                     // for suggestion contexts.
-                    Microsoft.Office.Interop.Word.Range newSuggestionContextRange = Document.Range(paragraph.range.Start + suggestionPosition, paragraph.range.Start + suggestionPosition + sentence.Length + 1);
+                    Microsoft.Office.Interop.Word.Range newSuggestionContextRange = Document.Range(DocumentPosition(paragraphRange, suggestionPosition), DocumentPosition(paragraphRange, suggestionPosition) + sentence.Length + 1);
                     newSuggestionContextRange.Select();
                 }
             }
@@ -405,9 +427,13 @@ namespace BrameTec.AddIn
         public void SearchSuggestionInContext(string uuid, string word)
         {
             // The uuid must come from SearchSuggestionContextInParagraph since the last paragraph
-            // refresh, which clears stored contexts.
+            // refresh, which clears stored contexts; an unknown or stale uuid makes this a no-op.
             SuggestionContext context = this.suggestionContexts.Where(context => context.uuid == uuid).FirstOrDefault<SuggestionContext>();
 
+            if (context == null)
+            {
+                return;
+            }
             // Creates a range just with the context object
             Microsoft.Office.Interop.Word.Range wordRange;
             Microsoft.Office.Interop.Word.Find finder;
@@ -458,27 +484,35 @@ namespace BrameTec.AddIn
             Object matchText = true;
             Object matchCase = true;
             Object replaceText = word;
+            // A value of 1 is wdReplaceOne; left out, Word replaces nothing.
+            Object replaceOne = 1;
 
             // We prepare to replace the username in track changes sentences
             if (withTrackChanges)
             {
                 // The author name is swapped just before the Find/Replace so that a tracked
-                // revision is attributed to "Soltarex". It is put back right after the edit.
+                // revision is attributed to "Soltarex". It is put back right after the edit, even
+                // when the edit throws.
                 ReplaceUsernameBySoltarex();
             }
 
-            // The tenth argument is ReplaceWith. MatchCase and MatchWholeWord are both true, and
-            // the search stays inside the context range.
-            if (contextRange.Find.Execute(ref findText, ref matchCase, ref matchText, ref missing, ref missing, ref missing, ref missing, ref missing,
-                 ref missing, ref replaceText, ref missing, ref missing, ref missing, ref missing, ref missing))
+            // The tenth argument is ReplaceWith and the eleventh Replace. MatchCase and
+            // MatchWholeWord are both true, and the search stays inside the context range.
+            try
             {
-                contextRange.Select();
+                if (contextRange.Find.Execute(ref findText, ref matchCase, ref matchText, ref missing, ref missing, ref missing, ref missing, ref missing,
+                     ref missing, ref replaceText, ref replaceOne, ref missing, ref missing, ref missing, ref missing))
+                {
+                    contextRange.Select();
+                }
             }
-
-            // We restore the username in track changes sentences
-            if (withTrackChanges)
+            finally
             {
-                RestoreUsername();
+                // We restore the username in track changes sentences
+                if (withTrackChanges)
+                {
+                    RestoreUsername();
+                }
             }
         }
 
@@ -615,11 +649,12 @@ namespace BrameTec.AddIn
         {
             Microsoft.Office.Interop.Word.View view = Globals.ThisAddIn.Application.ActiveWindow.View;
 
-            view.ShowInsertionsAndDeletions = true;
+            view.ShowInsertionsAndDeletions = this.originalTrackChangesConfig.ShowInsertionsAndDeletions;
             view.ShowRevisionsAndComments = this.originalTrackChangesConfig.ShowRevisionsAndComments;
             view.RevisionsBalloonShowConnectingLines = this.originalTrackChangesConfig.RevisionsBalloonShowConnectingLines;
             view.RevisionsMode = this.originalTrackChangesConfig.RevisionsMode;
             view.MarkupMode = this.originalTrackChangesConfig.MarkupMode;
+            view.RevisionsView = this.originalTrackChangesConfig.RevisionsView;
         }
         #endregion Track changes handling
     }

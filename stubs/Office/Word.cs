@@ -330,7 +330,8 @@ namespace Microsoft.Office.Interop.Word
 
     /// <summary>
     /// Searches inside its range. On a hit the range becomes the match (or the replacement text)
-    /// and Found is set; on a miss the range stays as it was.
+    /// and Found is set; on a miss the range stays as it was. Like Word, it refuses a FindText or
+    /// ReplaceWith longer than 255 characters.
     /// </summary>
     public class Find
     {
@@ -354,11 +355,16 @@ namespace Microsoft.Office.Interop.Word
             ref object MatchAlefHamza, ref object MatchControl)
         {
             var text = (string)FindText;
+            if (text.Length > 255 || (ReplaceWith as string)?.Length > 255)
+            {
+                throw new System.Runtime.InteropServices.COMException("String parameter too long.");
+            }
             var comparison = MatchCase is bool matchCase && matchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
             // As in Word, "whole words only" applies to a single word, not to text with spaces.
             bool wholeWord = MatchWholeWord is bool matchWholeWord && matchWholeWord && !text.Any(char.IsWhiteSpace);
-            var replaceWith = ReplaceWith as string;
-            bool replaceAll = Replace is int replace && replace == 2;
+            // As in Word, ReplaceWith is used only when Replace is 1 (one) or 2 (all); left out, it is none.
+            var replaceWith = Replace is int replace && replace != 0 ? ReplaceWith as string : null;
+            bool replaceAll = Replace is int all && all == 2;
             int from = range.Start, limit = range.End;
             Found = false;
             int position;

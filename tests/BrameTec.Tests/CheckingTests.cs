@@ -8,7 +8,7 @@ namespace BrameTec.Tests
     public class CheckingTests : Session
     {
         private const string First = "The quick brown fox jumps over the lazy dog. It was a sunny day.";
-        private const string WithFootnote = "A footnote sits here\u0002 in this sentence about cats.";
+        private const string WithFootnote = "A footnote sits here\u0002 in this sentence about cats\u0002 and dogs.";
         private const string Last = "Last paragraph with some words.";
 
         private static JArray Paragraphs(bool selected) => JArray.Parse(Page("GetParagrahps " + (selected ? "true" : "false")));
@@ -35,7 +35,7 @@ namespace BrameTec.Tests
             Assert.True(AddIn.ActiveTaskPane.Visible);
             var paragraphs = Paragraphs(false);
 
-            Assert.Equal(new[] { First + "\r", "A footnote sits here in this sentence about cats.\r", Last + "\r" }, paragraphs.Select(p => (string)p["text"]));
+            Assert.Equal(new[] { First + "\r", "A footnote sits here in this sentence about cats and dogs.\r", Last + "\r" }, paragraphs.Select(p => (string)p["text"]));
             Assert.All(paragraphs, p => Assert.Equal(new[] { "text", "uuid" }, ((JObject)p).Properties().Select(property => property.Name)));
             Assert.Equal(before, new object[] { view.ShowInsertionsAndDeletions, view.ShowRevisionsAndComments, view.RevisionsMode, view.MarkupMode, view.RevisionsView });
         }
@@ -48,7 +48,7 @@ namespace BrameTec.Tests
 
             Assert.Contains("checkParagraph();", Scripts(Run("click runCheckParagraphBtn")));
 
-            Assert.Equal(new[] { First + "\r", "A footnote sits here in this sentence about cats.\r" }, Paragraphs(true).Select(p => (string)p["text"]));
+            Assert.Equal(new[] { First + "\r", "A footnote sits here in this sentence about cats and dogs.\r" }, Paragraphs(true).Select(p => (string)p["text"]));
             Run("select 70 70");
             Assert.Single(Paragraphs(true));
         }
@@ -117,7 +117,12 @@ namespace BrameTec.Tests
             var context = "\"" + Page("SearchSuggestionContextInParagraph " + paragraph + " \"\" \"sits here in\"") + "\"";
             Run("page ReplaceText " + context + " \"sits\" \"stands\"");
 
-            Assert.Contains("A footnote stands here\u0002 in this sentence about cats.\r", document.Content.Text);
+            Run("page SearchSentenceInParagraph " + paragraph + " \"cats and\"");
+            Assert.Equal("cats\u0002 and", Selected);
+            var later = "\"" + Page("SearchSuggestionContextInParagraph " + paragraph + " \"\" \"cats and\"") + "\"";
+            Run("page ReplaceText " + later + " \"and\" \"or\"");
+
+            Assert.Contains("A footnote stands here\u0002 in this sentence about cats\u0002 or dogs.\r", document.Content.Text);
         }
     }
 }

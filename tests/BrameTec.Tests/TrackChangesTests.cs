@@ -37,6 +37,7 @@ namespace BrameTec.Tests
             Assert.Equal("First line here.\r", (string)first["text"]);
             var context = Page("SearchSuggestionContextInParagraph \"" + first["uuid"] + "\" \"\" \"line here\"");
             Run("page ReplaceText \"" + context + "\" \"here\" \"there\" true");
+            Assert.Contains("error: COMException", Run("page ReplaceText \"" + context + "\" \"there\" \"" + new string('x', 256) + "\" true"));
             Assert.Equal(new[] { "Alice Smith", "AS" }, new[] { Host.Word.UserName, Host.Word.UserInitials });
             Assert.False(Host.Word.Options.UseLocalUserInfo);
             var text = Run("text");
