@@ -156,13 +156,13 @@ namespace BrameTec.AddIn
             {
                 var serializerOptions = new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeNonAscii };
 
-                string normalizedText = wordParagraph.Range.Text;
+                string text = wordParagraph.Range.Text;
                 // A paragraph holding only its paragraph mark has length 1 and is skipped, so
                 // empty paragraphs never reach the JSON.
-                if (normalizedText.Length > 1)
+                if (text.Length > 1)
                 {
-                    string sentence = NormalizeText(normalizedText);
-                    this.paragraphs.Add(new Paragraph(wordParagraph.Range, sentence));
+                    string normalizedText = NormalizeText(text);
+                    this.paragraphs.Add(new Paragraph(wordParagraph.Range, normalizedText));
                     serializedParagraphs = JsonConvert.SerializeObject(this.paragraphs, Formatting.None, serializerOptions);
                 }
             }
@@ -200,12 +200,12 @@ namespace BrameTec.AddIn
 
                 foreach (Microsoft.Office.Interop.Word.Paragraph wordParagraph in wordParagraphs)
                 {
-                    string normalizedText = wordParagraph.Range.Text;
+                    string text = wordParagraph.Range.Text;
 
-                    if (normalizedText.Length > 1)
+                    if (text.Length > 1)
                     {
-                        string sentence = NormalizeText(normalizedText);
-                        this.paragraphs.Add(new Paragraph(wordParagraph.Range, sentence));
+                        string normalizedText = NormalizeText(text);
+                        this.paragraphs.Add(new Paragraph(wordParagraph.Range, normalizedText));
                     }
                 }
                 // With an active selection that yields no non-empty paragraphs this still
@@ -240,12 +240,12 @@ namespace BrameTec.AddIn
             Object missing = Type.Missing;
             // The second positional argument of Find.Execute is MatchCase, so this search is
             // case-sensitive. All other options are left at Word's defaults.
-            Object replaceFalse = true;
+            Object matchCase = true;
 
             // it should not use wdFindContinue cause it is trigged with too permissive attributes
 
             // IN - Search and select range of first occurrence of string within range of the paragraph
-            if (paragraphRange.Find.Execute(ref findText, ref replaceFalse, ref missing, ref missing,
+            if (paragraphRange.Find.Execute(ref findText, ref matchCase, ref missing, ref missing,
                 ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
                 ref missing, ref missing, ref missing, ref missing, ref missing))
             {
@@ -351,13 +351,12 @@ namespace BrameTec.AddIn
             }
             Object findText = sentence;
             Object missing = Type.Missing;
-            Object replaceFalse = true;
-            Object wrapTextFalse = true;
+            Object matchWholeWord = true;
             Object matchCase = true;
 
             // By position these arguments set MatchCase and MatchWholeWord to true. On a hit the
             // range shrinks to the match, which is then selected.
-            if (paragraphRange.Find.Execute(ref findText, ref matchCase, ref wrapTextFalse, ref missing,
+            if (paragraphRange.Find.Execute(ref findText, ref matchCase, ref matchWholeWord, ref missing,
                 ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
                 ref missing, ref missing, ref missing, ref missing, ref missing ))
             {
@@ -412,8 +411,8 @@ namespace BrameTec.AddIn
                 {
                     // Selects the occurrence plus one extra character, mirroring the range used
                     // for suggestion contexts.
-                    Microsoft.Office.Interop.Word.Range newSuggestionContextRange = Document.Range(DocumentPosition(paragraphRange, suggestionPosition), DocumentPosition(paragraphRange, suggestionPosition) + sentence.Length + 1);
-                    newSuggestionContextRange.Select();
+                    Microsoft.Office.Interop.Word.Range sentenceRange = Document.Range(DocumentPosition(paragraphRange, suggestionPosition), DocumentPosition(paragraphRange, suggestionPosition) + sentence.Length + 1);
+                    sentenceRange.Select();
                 }
             }
         }
@@ -443,13 +442,12 @@ namespace BrameTec.AddIn
             finder.ClearFormatting();
             Object findText = word;
             Object missing = Type.Missing;
-            Object replaceFalse = true;
-            Object wrapTextFalse = true;
+            Object matchWholeWord = true;
             Object matchCase = true;
 
             // Case-sensitive, whole-word search limited to the context range. When the word is
             // absent nothing is selected.
-            if (wordRange.Find.Execute(ref findText, ref matchCase, ref wrapTextFalse, ref missing,
+            if (wordRange.Find.Execute(ref findText, ref matchCase, ref matchWholeWord, ref missing,
                 ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
                 ref missing, ref missing, ref missing, ref missing, ref missing))
             {
@@ -481,7 +479,7 @@ namespace BrameTec.AddIn
             contextRange.Find.Replacement.ClearFormatting();
             Object findText = target;
             Object missing = Type.Missing;
-            Object matchText = true;
+            Object matchWholeWord = true;
             Object matchCase = true;
             Object replaceText = word;
             // A value of 1 is wdReplaceOne; left out, Word replaces nothing.
@@ -500,7 +498,7 @@ namespace BrameTec.AddIn
             // MatchWholeWord are both true, and the search stays inside the context range.
             try
             {
-                if (contextRange.Find.Execute(ref findText, ref matchCase, ref matchText, ref missing, ref missing, ref missing, ref missing, ref missing,
+                if (contextRange.Find.Execute(ref findText, ref matchCase, ref matchWholeWord, ref missing, ref missing, ref missing, ref missing, ref missing,
                      ref missing, ref replaceText, ref replaceOne, ref missing, ref missing, ref missing, ref missing))
                 {
                     contextRange.Select();
@@ -539,17 +537,16 @@ namespace BrameTec.AddIn
                 wordRange.Find.Replacement.ClearFormatting();
                 // Both texts are trimmed, so leading and trailing whitespace in the selection
                 // never takes part in the match.
-                var findText = (object)originalText.Trim();
-                var replaceText = (object)newText.Trim();
-                var matchText = (object)true;
-                var matchCase = (object)true;
+                Object findText = originalText.Trim();
+                Object replaceText = newText.Trim();
+                Object matchCase = true;
                 // A value of 1 is wdReplaceOne, so only the first occurrence in the range is
                 // replaced.
-                var replaceAll = (object)1;
+                Object replaceOne = 1;
                 var missing = Type.Missing;
                 // The specified property 'Find' cannot be set at the end of a range. - https://stackoverflow.com/a/1817628
-                if (wordRange.Find.Execute(ref findText, ref matchText, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
-                    ref missing, ref replaceText, ref replaceAll, ref missing, ref missing, ref missing, ref missing))
+                if (wordRange.Find.Execute(ref findText, ref matchCase, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
+                    ref missing, ref replaceText, ref replaceOne, ref missing, ref missing, ref missing, ref missing))
                 {
                     if (wordRange.Find.Found)
                     {
