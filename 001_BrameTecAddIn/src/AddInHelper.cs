@@ -207,7 +207,7 @@ namespace BrameTec.AddIn
         public void ShowParaphraserInstructions()
         {
             Globals.ThisAddIn.CloseCommandDialog();
-            // Fixed dialog size or position values passed through unchanged.
+            // The shortest and longest sentence, in characters, that the message asks for.
             Globals.ThisAddIn.ShowParaphraserInstructionsDialog(40, 200);
         }
 

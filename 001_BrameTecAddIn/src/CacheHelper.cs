@@ -18,12 +18,12 @@ namespace BrameTec.AddIn
         /// Each cache key maps to its own custom XML part namespace, e.g. "Suggestions" becomes
         /// "urn:soltarex-cache:Suggestions".
         /// </summary>
-        private static Microsoft.Office.Core.CustomXMLPart ReadCustomDocumentProperty(Microsoft.Office.Interop.Word.Document doc, string propertyName)
+        private static Microsoft.Office.Core.CustomXMLPart ReadCustomXMLPart(Microsoft.Office.Interop.Word.Document doc, string propertyName)
         {
             var propertyNamespace = "urn:soltarex-cache:" + propertyName;
-            Microsoft.Office.Core.CustomXMLParts selectByNamespace = doc.CustomXMLParts.SelectByNamespace(propertyNamespace);
+            Microsoft.Office.Core.CustomXMLParts partsInNamespace = doc.CustomXMLParts.SelectByNamespace(propertyNamespace);
 
-            int indexCount = selectByNamespace.Count;
+            int indexCount = partsInNamespace.Count;
 
             switch (indexCount)
             {
@@ -35,7 +35,7 @@ namespace BrameTec.AddIn
                 // CustomXMLParts is a 1-based COM collection, so index 1 is the only part.
                 case 1:
                     {
-                        return selectByNamespace[1];
+                        return partsInNamespace[1];
                     }
 
                 // More than one part under the same namespace is treated as an error instead of
@@ -64,7 +64,7 @@ namespace BrameTec.AddIn
         {
             try
             {
-                Microsoft.Office.Core.CustomXMLPart custXMLPart = ReadCustomDocumentProperty(doc, propertyName);
+                Microsoft.Office.Core.CustomXMLPart custXMLPart = ReadCustomXMLPart(doc, propertyName);
                 if (custXMLPart != null)
                 {
                     custXMLPart.Delete();

@@ -59,9 +59,9 @@ namespace BrameTec.AddIn
 
                 // Creating badge rounded rectangle area
                 // Size determined with trial and error to align with premium icon
-                int x = premiumSuggestions.Length>2?15:15;
+                int x = 15;
                 int y = 18;
-                int width = premiumSuggestions.Length > 2 ? 17 : 17;
+                int width = 17;
                 int height = 11;
                 Brush brush = new SolidBrush(System.Drawing.ColorTranslator.FromHtml("#BF00E3"));
                 // Radius 5 gives 10-pixel corner arcs, which fit the 11-pixel badge height.
@@ -198,8 +198,6 @@ namespace BrameTec.AddIn
 
         public void Ribbon_UpdateChangePremiumSuggestions()
         {
-            // updates suggetions number
-            int premiumSuggestions = Globals.ThisAddIn.NumberOfPremiumSuggestions;
             // Re-queries only this control, so Ribbon_GetPremiumBadgeImage redraws the badge with
             // the current count.
             this.ribbon.InvalidateControl("premiumSoltarexBtn");

@@ -226,7 +226,7 @@ namespace BrameTec.AddIn
         {
             try
             {
-                DirectorySecurity ds = Directory.GetAccessControl(path);
+                Directory.GetAccessControl(path);
                 return true;
             }
             catch (UnauthorizedAccessException)
